@@ -1,0 +1,4 @@
+namespace InfoPack.Core;
+
+/// <summary>One recipe side</summary>
+public readonly record struct Ingredient(int ConfigId, int Count);
