@@ -14,6 +14,9 @@ internal static partial class GameSingleton
     public static T? Existing<T>() where T : BaseSingleton<T>, new() =>
         IsCreated<T>() ? BaseSingleton<T>.Instance : null;
 
+    /// <summary>Whether the singleton's instance exists, found without creating it.</summary>
+    public static bool IsCreated<T>() where T : BaseSingleton<T>, new() => Pointer<T>() != IntPtr.Zero;
+
     public static unsafe IntPtr Pointer<T>() where T : BaseSingleton<T>, new()
     {
         var field = InstanceField<T>.Field;

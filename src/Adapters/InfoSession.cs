@@ -108,10 +108,10 @@ namespace InfoPack.Adapters
         private readonly LiveReader _live;
 
         public InfoSession(
-            Features features, TipKeys keys, WebPage page, GameTableReader tables,
+            Func<Features> features, TipKeys keys, WebPage page, GameTableReader tables,
             GameTextReader text, Action<string> log)
         {
-            _features = features;
+            _features = features();
             _keys = keys;
             _page = page;
             _tables = tables;
@@ -444,12 +444,12 @@ namespace InfoPack.Adapters
         /// </summary>
         private void SendStats(BattleLogicWorld world, LiveLists lists)
         {
-            // Stats returns the player id, or null when there is no reading, in which case nothing
-            // is added or sent.
-            if (_live.Stats(world, _statValues) is not int player)
+            // Stats returns the game clock in whole game seconds, the stamp the drain readings take,
+            // or null when there is no reading, in which case nothing is added or sent.
+            if (_live.Stats(world, _statValues) is not int gameSeconds)
                 return;
 
-            _drain.Add(player, _statValues);
+            _drain.Add(gameSeconds, _statValues);
             float? foodDays = _features.FoodForecast ? FoodDays(lists) : null;
             // The page gets stats only when StatsPrint reports that the printed result changed.
             if (_statsPrint.Update(_drain, _features.StatRates, foodDays))

@@ -205,6 +205,36 @@ namespace InfoPack.Adapters
             }
         }
 
+        /// <summary>
+        /// Fills into with the player's current value of each HUD stat and returns the world's game
+        /// clock in whole game seconds; null when there is no player or no attributes, or the read
+        /// failed. The attributes are looked up again only when the player's object changes.
+        /// </summary>
+        public int? Stats(BattleLogicWorld world, System.Collections.Generic.Dictionary<int, float> into)
+        {
+            try
+            {
+                into.Clear();
+                var role = world._AgentManager?.GetLeadingRole();
+                if (role == null) return null;
+                if (role.Pointer != _role || _attributes == null)
+                {
+                    _role = role.Pointer;
+                    _attributes = role.GetAttributeComponent();
+                }
+                if (_attributes == null) return null;
+                foreach (var stat in HudStats) into[stat] = _attributes.GetValue(stat);
+                return (int)world.GameTime;
+            }
+            catch (Exception ex)
+            {
+                Report("player's stats", ex);
+                _role = nint.Zero;
+                _attributes = null;
+                return null;
+            }
+        }
+
         // Every value goes back to nothing.
         public void Reset()
         {

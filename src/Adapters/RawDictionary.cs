@@ -2,9 +2,11 @@
  * Learns the memory layout of native list and dictionary classes by asking the IL2CPP runtime for
  * field offsets by name. Learn returns null whenever a needed field is missing. IsEntryArray
  * checks that a dictionary's entry array has the element size and field positions this code
- * expects.
+ * expects. TryItems and TryEntries then read a list's items and a dictionary's used entries
+ * straight from native memory, and say false on anything unexpected.
  */
 using System;
+using System.Collections.Generic;
 using Il2CppInterop.Runtime;
 using UnityEngine;
 
@@ -38,6 +40,30 @@ namespace InfoPack.Adapters
             if (itemsOffset <= 0 || sizeOffset <= 0) return null;
             return new RawList(listClass, itemsOffset, sizeOffset);
         }
+
+        // The list's item array and size; false when the list is not of the learned class, or its
+        // array is not one of references long enough for the size.
+        public unsafe bool TryItems(nint list, out nint items, out int size)
+        {
+            items = nint.Zero;
+            size = 0;
+            if (list == nint.Zero || IL2CPP.il2cpp_object_get_class(list) != _class) return false;
+            items = *(nint*)(list + _itemsOffset);
+            size = *(int*)(list + _sizeOffset);
+            if (size == 0) return true;
+            if (items == nint.Zero || size < 0) return false;
+            var arrayClass = IL2CPP.il2cpp_object_get_class(items);
+            if (arrayClass != _itemsClass)
+            {
+                // Each element of an array of references is one pointer wide.
+                if (IL2CPP.il2cpp_array_element_size(arrayClass) != nint.Size) return false;
+                _itemsClass = arrayClass;
+            }
+            return size <= RawDictionary.ArrayLength(items);
+        }
+
+        public static unsafe nint ItemAt(nint items, int index) =>
+            *(nint*)(items + RawDictionary.ArrayDataAt + index * nint.Size);
     }
 
     // A native dictionary read as raw memory: its entry array and count fields are found by name
@@ -70,6 +96,39 @@ namespace InfoPack.Adapters
             var countOffset = FieldOffset(dictionaryClass, "_count");
             if (entriesOffset <= 0 || countOffset <= 0) return null;
             return new RawDictionary(dictionaryClass, entriesOffset, countOffset);
+        }
+
+        // A native array: its length sits after the class, monitor and bounds words, its elements
+        // after the length.
+        public static readonly int ArrayDataAt = 4 * nint.Size;
+
+        public static unsafe long ArrayLength(nint array) => *(long*)(array + 3 * nint.Size);
+
+        // Fills into with the key and value word of each used entry; false when the dictionary is not
+        // of the learned class or its entries are not laid out as expected.
+        public unsafe bool TryEntries(nint dictionary, List<KeyValuePair<long, nint>> into)
+        {
+            into.Clear();
+            if (dictionary == nint.Zero || IL2CPP.il2cpp_object_get_class(dictionary) != _class) return false;
+            var entries = *(nint*)(dictionary + _entriesOffset);
+            var count = *(int*)(dictionary + _countOffset);
+            if (count == 0) return true;
+            if (entries == nint.Zero || count < 0) return false;
+            var arrayClass = IL2CPP.il2cpp_object_get_class(entries);
+            if (arrayClass != _entriesClass)
+            {
+                if (!IsEntryArray(arrayClass)) return false;
+                _entriesClass = arrayClass;
+            }
+            if (count > ArrayLength(entries)) return false;
+            for (var i = 0; i < count; i++)
+            {
+                var entry = entries + ArrayDataAt + i * EntrySize;
+                // A free entry has a negative hash code.
+                if (*(int*)entry < 0) continue;
+                into.Add(new KeyValuePair<long, nint>(*(long*)(entry + KeyAt), *(nint*)(entry + ValueAt)));
+            }
+            return true;
         }
 
         private static bool IsEntryArray(nint arrayClass)
