@@ -1,8 +1,8 @@
 /*
  * Stand-in for the engine (UnityEngine): the key codes, Input.GetKey answered from the keys the
  * host holds, MonoBehaviour with the pointer constructor, and the frame loop. Each Frame runs the
- * per-frame callbacks (the game's clock, the toolkit), then Update on every component that was
- * added, as the engine calls it by name.
+ * per-frame callbacks (the toolkit), then Update on every component that was added, as the engine
+ * calls it by name.
  */
 using System.Reflection;
 using Il2CppInterop.Runtime.InteropTypes;
