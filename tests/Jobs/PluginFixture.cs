@@ -97,5 +97,9 @@ public sealed class PluginFixture : IDisposable
         finally { SaveGame.Load(Host.SampleSave); }
     }
 
-    public void Dispose() => Host.Dispose();
+    public void Dispose()
+    {
+        Host.Dispose();
+        Directory.Delete(Host.Root, true);
+    }
 }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace InfoPack.Tests;
 
-public sealed class StartRun
+public sealed class StartRun : IDisposable
 {
     public StartRun()
     {
@@ -30,6 +30,8 @@ public sealed class StartRun
     public string Config => Path.Combine(Root, "config", "com.dev.survivallog.infopack.cfg");
     public string Log => File.ReadAllText(Path.Combine(Root, "info-pack.log"));
     public string Tooltip => Output.Substring(Output.IndexOf("#tooltip:", StringComparison.Ordinal));
+
+    public void Dispose() => Directory.Delete(Root, true);
 }
 
 public sealed class StartTests : IClassFixture<StartRun>
