@@ -33,12 +33,8 @@ if (hover != null)
 {
     host.View.Hover(hover);
     host.Run(1);
-    host.View.Flush();
     Console.WriteLine("#tooltip:");
     Console.WriteLine(host.View.Text("#tooltip"));
 }
 if (shot != null)
-{
-    host.View.Flush();
     host.View.Screenshot(Path.GetFullPath(shot));
-}

@@ -28,18 +28,10 @@ namespace InfoPack.Adapters
         private ConfigManager? _config;
 
         /// <summary>
-        /// The loaded config manager, or null while none is loaded. The one kept is given again only
-        /// while it is still the loaded one, so a save loaded since gives its own tables.
+        /// The loaded config manager, or null while none is loaded; looked up on each call, so a save
+        /// loaded since gives its own tables.
         /// </summary>
-        private ConfigManager? Config()
-        {
-            IntPtr loaded = GameSingleton.Pointer<ConfigManager>();
-            if (loaded == IntPtr.Zero)
-                return _config = null;
-            if (_config == null || _config.Pointer != loaded)
-                _config = GameSingleton.Existing<ConfigManager>();
-            return _config;
-        }
+        private ConfigManager? Config() => _config = GameSingleton.Existing<ConfigManager>();
 
         /// <summary>
         /// The game's own name for the language the player chose.

@@ -34,15 +34,6 @@ namespace Il2CppSystem.Collections.Generic
             _version++;
         }
 
-        public bool Remove(TKey key)
-        {
-            if (!_items.Remove(key)) return false;
-            _version++;
-            return true;
-        }
-
-        public bool ContainsKey(TKey key) => _items.ContainsKey(key);
-
         public bool TryGetValue(TKey key, out TValue value) => _items.TryGetValue(key, out value!);
 
         public sealed class ValueCollection
@@ -86,27 +77,12 @@ namespace Il2CppSystem.Collections.Generic
 
         public int Count => _items.Count;
 
-        public T this[int index]
-        {
-            get => _items[index];
-            set
-            {
-                _items[index] = value;
-                _version++;
-            }
-        }
+        public T this[int index] => _items[index];
 
         public void Add(T item)
         {
             _items.Add(item);
             _version++;
-        }
-
-        public bool Remove(T item)
-        {
-            if (!_items.Remove(item)) return false;
-            _version++;
-            return true;
         }
     }
 }

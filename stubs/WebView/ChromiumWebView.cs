@@ -58,8 +58,6 @@ namespace Vuplex.WebView
 
         public void Open(string pageFile) => Do(() => _page.GoToAsync(new Uri(Path.GetFullPath(pageFile)).AbsoluteUri));
         public void Reload() => Do(() => _page.ReloadAsync());
-        /// <summary>Waits until every script queued before it has run.</summary>
-        public void Flush() => Do(() => Task.FromResult(0));
         /// <summary>Moves the mouse onto the element's centre, so mouseenter/mouseover fire.</summary>
         public void Hover(string selector) => Do(async () => { await _page.HoverAsync(selector); return 0; });
         public void MoveMouseAway() => Do(async () => { await _page.Mouse.MoveAsync(0, 0); return 0; });

@@ -149,7 +149,7 @@ public sealed class TooltipTests
     [Fact]
     public void StatRatesAndFoodForecastShowAfterHalfAGameHour()
     {
-        SaveGame.Load(PluginFixtureSave);
+        SaveGame.Load(InfoPack.Example.Host.SampleSave);
         string tip = _plugin.Tooltip("[data-stat=\"1\"]", "-4 per hour, empty in about", "Food at home lasts you about");
         Assert.Contains("Food at home lasts you about 3d", tip);
         Assert.Contains("-3 per hour", _plugin.Tooltip("[data-stat=\"3\"]", "per hour"));
@@ -171,6 +171,4 @@ public sealed class TooltipTests
         Assert.Single(failures);
         Assert.Contains("KeyNotFoundException", failures[0]);
     }
-
-    private static string PluginFixtureSave => InfoPack.Example.Host.SampleSave;
 }
