@@ -315,17 +315,14 @@
   function schedule() { if (!timer) timer = setTimeout(run, 0); }
 
   function hovered(node) { return node && node.closest ? node.closest(HOVER) : null; }
-  function over(e) {
-    var h = hovered(e.target);
+  function moveTo(h) {
     if (h === hover) return;
     hover = h;
     if (K.where) askWhere();
     schedule();
   }
-  function out(e) {
-    var h = hovered(e.relatedTarget);
-    if (h !== hover) { hover = h; schedule(); }
-  }
+  function over(e) { moveTo(hovered(e.target)); }
+  function out(e) { moveTo(hovered(e.relatedTarget)); }
 
   var obs = new MutationObserver(schedule);
   var tipObs = new MutationObserver(fit);

@@ -264,9 +264,8 @@ namespace InfoPack.Adapters
             // The same language rule the item names follow: a key the game has no
             // wording for comes back as the key itself, which is not a name.
             string? name = furniture?.Name;
-            // When the key has no translation, the raw key itself is returned, provided it is not
-            // blank.
-            return Translate(config, name) ?? NonEmpty(name);
+            // Such a key gives null, so StorageName falls back to the place's number.
+            return Translate(config, name);
         }
 
         private static string? Translate(ConfigManager config, string key)

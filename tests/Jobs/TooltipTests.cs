@@ -32,6 +32,8 @@ public sealed class TooltipTests
             string tip = _plugin.Tooltip(Bread, "Backpack: 3", "Wooden Chest: 2", "Wooden Chest 2: 1");
             Assert.Contains("Wooden Chest 2: 1", tip);
             Assert.DoesNotContain("Ctrl: where", tip);
+            _plugin.WithSave(save => save["text"]!.AsObject().Remove("Furn_Chest"),
+                () => Assert.Contains("Storage 2001: 2", _plugin.Tooltip(Bread, "Storage 2001: 2", "Storage 2002: 1")));
         }, KeyCode.LeftControl);
         Assert.Contains("Ctrl: where", _plugin.Tooltip(Bread, "Ctrl: where"));
     }
