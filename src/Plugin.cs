@@ -20,26 +20,22 @@ namespace InfoPack;
 /// whether settings can change at run time.
 /// </summary>
 [BepInPlugin(Guid, "Info Pack", Version)]
-[BepInDependency("com.dev.survivallog.exiledtoolkit", BepInDependency.DependencyFlags.SoftDependency)]
+[BepInDependency(OptionalLive.ToolkitGuid, BepInDependency.DependencyFlags.SoftDependency)]
 public sealed class Plugin : BasePlugin
 {
     /// <summary>
     /// Serves as both the plugin id and the Harmony instance id.
     /// </summary>
     private const string Guid = "com.dev.survivallog.infopack";
-    /// <summary>
-    /// The log's start line spells out its own version text rather than reading this constant.
-    /// </summary>
     private const string Version = "0.8.17";
 
     public override void Load()
     {
         // Only logs a notice; setup goes on the same way, and the watcher below is still
         // registered.
-        if (!InfoPack.Adapters.OptionalLive.IsToolkitInstalled)
+        if (!OptionalLive.IsToolkitInstalled)
         {
-            Log.LogInfo("Exiled's Toolkit is not installed, so settings are read once at start. "
-                + "Install Toolkit 0.4.0 or newer to change settings in game without a restart.");
+            Log.LogInfo(OptionalLive.MissingNote);
         }
 
         // Each Bind returns a live entry; its Value is read each time a Features object is built,
@@ -109,7 +105,7 @@ public sealed class Plugin : BasePlugin
         var tooltip = new TooltipConfig(Config);
 
         var log = new InfoLog(Log, Path.Combine(Paths.BepInExRootPath, "info-pack.log"));
-        log.Write("===== Info Pack 0.8.17 started");
+        log.Write("===== Info Pack " + Version + " started");
         // A false result ends Load before anything that draws is created.
         if (!PageMessages.Apply(new Harmony(Guid), log.Write))
         {

@@ -36,7 +36,7 @@ namespace InfoPack.Adapters
             _modes = TipSections.DefaultOrder.ToDictionary(section => section, section => BindMode(config, section));
             // The default lists all twelve section names; turning the text into an order is left
             // to TipOrder.Parse.
-            _order = config.Bind(Section, "Order", "Effects, Fresh, Notes, Home, UsedIn, Grow, Value, MadeFrom, Breaks, Fuel, FoundIn, About",
+            _order = config.Bind(Section, "Order", TipOrder.DefaultText,
                 new ConfigDescription(
                     "The order of the sections in the Info Pack part of item tooltips, as section names separated by commas."
                         + " Names are the ones these settings use: Effects, Fresh, Notes, Home, UsedIn, Grow, Value, MadeFrom, Breaks, Fuel, FoundIn, About."
