@@ -29,7 +29,7 @@ internal sealed class GameTableReader
     /// </summary>
     private const int GeneratorType = 3;
     /// <summary>
-    /// Compared with ElectricalType in FuelBurners; rows of this type go to the boiler list.
+    /// Compared with ElectricalType in FuelBurners; rows of this type go to the heater list.
     /// </summary>
     private const int HeaterType = 7;
 
@@ -88,7 +88,7 @@ internal sealed class GameTableReader
             // stale behind, and the next call starts over.
             _kept = null;
             var attempt = new Attempt();
-            var item_rows = new List<ItemRow>();
+            var itemRows = new List<ItemRow>();
             var yields = new Dictionary<int, IReadOnlyList<Yield>>();
             var production = new List<ProductionRecipe>();
             var cooking = new List<CookingRecipe>();
@@ -99,17 +99,17 @@ internal sealed class GameTableReader
             var loot = new List<LootFurniture>();
             var groups = new Dictionary<int, IReadOnlyList<int>>();
             var places = new List<Placement>();
-            var aid_items = new HashSet<int>();
-            var trap_bait = new Dictionary<int, string>();
-            var robot_modules = new Dictionary<int, int>();
+            var aidItems = new HashSet<int>();
+            var trapBait = new Dictionary<int, string>();
+            var robotModules = new Dictionary<int, int>();
 
             // This copy keeps the stamp from the start of this read, because _readStamp is reused
             // by every later call.
             var stamp = new List<long>(_readStamp);
-            foreach (var _ in Guarded("item table", Items(config, items, item_rows), item_rows.Clear, attempt)) yield return true;
-            // This must come after the item table, because it walks item_rows; if the item table
+            foreach (var _ in Guarded("item table", Items(config, items, itemRows), itemRows.Clear, attempt)) yield return true;
+            // This must come after the item table, because it walks itemRows; if the item table
             // failed, those rows were cleared and no yields are produced.
-            foreach (var _ in Guarded("shred yields", ShredYields(config, item_rows, yields), yields.Clear, attempt)) yield return true;
+            foreach (var _ in Guarded("shred yields", ShredYields(config, itemRows, yields), yields.Clear, attempt)) yield return true;
             foreach (var _ in Guarded("workbench recipes", Production(config, production), production.Clear, attempt)) yield return true;
             foreach (var _ in Guarded("cooking recipes", Cooking(config, cooking), cooking.Clear, attempt)) yield return true;
             foreach (var _ in Guarded("brew barrels", BrewProducts(config, brew), brew.Clear, attempt)) yield return true;
@@ -120,16 +120,16 @@ internal sealed class GameTableReader
             foreach (var _ in Guarded("loot groups", LootGroups(config, groups), groups.Clear, attempt)) yield return true;
             foreach (var _ in Guarded("furniture placements", Placements(config, places), places.Clear, attempt)) yield return true;
 
-            foreach (var _ in Guarded("relief request demands", AidDemandItems(config, aid_items), aid_items.Clear, attempt)) yield return true;
-            foreach (var _ in Guarded("trap bait table", TrapBait(config, trap_bait), trap_bait.Clear, attempt)) yield return true;
-            foreach (var _ in Guarded("robot module table", RobotModules(config, robot_modules), robot_modules.Clear, attempt)) yield return true;
+            foreach (var _ in Guarded("relief request demands", AidDemandItems(config, aidItems), aidItems.Clear, attempt)) yield return true;
+            foreach (var _ in Guarded("trap bait table", TrapBait(config, trapBait), trapBait.Clear, attempt)) yield return true;
+            foreach (var _ in Guarded("robot module table", RobotModules(config, robotModules), robotModules.Clear, attempt)) yield return true;
             // A failed attempt still delivers its tables, with the failing pieces empty, but it is
             // not cached, so the next call retries every reader.
-            tables = new GameTables(item_rows, production, cooking, brew, yields, talents, buffs, plants, loot, groups, places)
+            tables = new GameTables(itemRows, production, cooking, brew, yields, talents, buffs, plants, loot, groups, places)
             {
-                AidDemandItems = aid_items,
-                TrapBait = trap_bait,
-                RobotModules = robot_modules
+                AidDemandItems = aidItems,
+                TrapBait = trapBait,
+                RobotModules = robotModules
             };
             if (!attempt.HasFailed)
             {
@@ -448,10 +448,10 @@ internal sealed class GameTableReader
     /// </summary>
     private static BrewRules BrewSettings()
     {
-        Furniture.GetEffectiveTierThresholds(out var rest, out var contented);
+        Furniture.GetEffectiveTierThresholds(out var tierP1, out var tierP2);
         return new BrewRules(
-            rest,
-            contented,
+            tierP1,
+            tierP2,
             Furniture.GetEffectiveSatietyPerBottle());
     }
 
@@ -465,7 +465,7 @@ internal sealed class GameTableReader
         var cooking = config._Config_FurnitureCook_Dict ?? throw new InvalidOperationException("the game has no cooking furniture table loaded");
         var electrical = config._Config_FurnitureElectrical_Dict ?? throw new InvalidOperationException("the game has no electrical furniture table loaded");
         var cook = new List<float>();
-        var boiler = new List<float>();
+        var heater = new List<float>();
         var generator = new List<float>();
 
         var cooks = cooking.Values.GetEnumerator();
@@ -488,7 +488,7 @@ internal sealed class GameTableReader
             }
             if (row.ElectricalType == HeaterType)
             {
-                boiler.Add(row.FuelRate);
+                heater.Add(row.FuelRate);
             }
             else if (row.ElectricalType == GeneratorType)
             {
@@ -501,7 +501,7 @@ internal sealed class GameTableReader
         return new FuelRates(
             cook,
             Saving(() => Furniture.GetTalentEffectRatio("Buff/AE_FuelSavingMultiplier")),
-            boiler,
+            heater,
             generator,
             Saving(() => PowerManager.GetTalentEffectRatio("Buff/AE_GeneratorFuelSaving")));
     }

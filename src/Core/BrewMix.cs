@@ -1,6 +1,6 @@
 /*
  * Rates a single brew ingredient as if it were brewed alone, giving its summed stats and, when it
- * has taste, its quality, product and items per bottle.
+ * has satiety, its quality, product and items per bottle.
  */
 namespace InfoPack.Core;
 
@@ -13,19 +13,19 @@ public static class BrewMix
     {
         // A use count of zero or less is treated as one.
         int times = Math.Max(item.UseTimes, 1);
-        double taste = Math.Max(Stat(item, 0), 0d) * times;
-        double refresh = Stat(item, 1) * times;
+        double satiety = Math.Max(Stat(item, 0), 0d) * times;
+        double mood = Stat(item, 1) * times;
 
-        // With no taste there is no quality ratio to divide out, so no BrewAlone is given.
-        if (taste <= 0d)
+        // With no satiety there is no quality ratio to divide out, so no BrewAlone is given.
+        if (satiety <= 0d)
         {
-            return new ItemUse.Brew(taste, refresh, null);
+            return new ItemUse.Brew(satiety, mood, null);
         }
 
-        double quality = refresh / taste;
-        var alone = new BrewAlone(quality, Product(quality, rules, products), ItemsPerBottle(taste, rules.SatietyPerBottle));
+        double quality = mood / satiety;
+        var alone = new BrewAlone(quality, Product(quality, rules, products), ItemsPerBottle(satiety, rules.SatietyPerBottle));
 
-        return new ItemUse.Brew(taste, refresh, alone);
+        return new ItemUse.Brew(satiety, mood, alone);
     }
 
     /// <summary>
