@@ -2,7 +2,7 @@
  * Runs once per frame from the ticker. It first keeps the page installed and drains its messages,
  * and does nothing more until the page reports Ready. After that it syncs held keys, then runs the
  * facts check. That check may start or continue a generator-based build that advances a roughly 2
- * ms slice each frame. While a build runs, or the page needs reloading, nothing else is sent.
+ * ms slice each frame. While a build runs, or the page install check runs, nothing else is sent.
  * Otherwise a frame does either the base counts or the live readings, never both. Each send is
  * paired with a schedule or version tracker so unchanged data is not resent. PageReloaded marks
  * everything unsent.
@@ -99,7 +99,7 @@ namespace InfoPack.Adapters
         // The join of the item table with the language, kept across builds.
         private readonly TextCopies _textCopies = new TextCopies();
         // The held lists the live readings use, and the item table they were built against.
-        private InfoPack.Core.LiveLists? _lists;
+        private LiveLists? _lists;
         private IReadOnlyList<ItemRow>? _listsItems;
 
         private readonly HomeItems _home;
@@ -149,7 +149,7 @@ namespace InfoPack.Adapters
 
             // KeepInstalled's result stops counts and live readings this frame, but keys and facts
             // still run.
-            bool needsReload = _page.KeepInstalled(now);
+            bool isFrameUsed = _page.KeepInstalled(now);
             TakePageCommands();
             // Until a Ready command arrives, nothing beyond keeping the page installed happens.
             if (!_isPageReady)
@@ -157,11 +157,11 @@ namespace InfoPack.Adapters
 
             SendKeys();
             // While a facts build is running, the counts and the live readings yield to it.
-            needsReload |= CheckFacts(now);
+            isFrameUsed |= CheckFacts(now);
             SendFacts();
             // A facts check that did anything this frame also lands here, so a build slice is
             // never followed by counts or live work in the same frame.
-            if (needsReload)
+            if (isFrameUsed)
                 return;
 
             // SendCounts returns true whenever its turn came, even with no game loaded, so live
@@ -335,8 +335,8 @@ namespace InfoPack.Adapters
             GameTables? tables = null;
             // Table reading yields in its own steps and hands over the result through the
             // callback.
-            foreach (bool first in _tables.Read(read => tables = read))
-                yield return first;
+            foreach (bool step in _tables.Read(read => tables = read))
+                yield return step;
             // Unreadable tables end the build with nothing produced, and _facts keeps its previous
             // value.
             if (tables == null)
@@ -347,11 +347,11 @@ namespace InfoPack.Adapters
             TextSnapshot texts = _textCopies.For(key, tables);
 
             // Built runs from inside the steps once the facts are complete.
-            foreach (bool second in FactsBuild.Steps(
+            foreach (bool step in FactsBuild.Steps(
                 tables, texts, _text, features,
                 FactsBuild.OnWorker,
                 built => Built(key, tables, built, timer)))
-                yield return second;
+                yield return step;
         }
 
         private void Built(FactsKey key, GameTables tables, BuiltFacts built, Stopwatch timer)

@@ -25,12 +25,12 @@ namespace InfoPack.Adapters
         /// <summary>
         /// Shared empty result handed out when there is no craving, no codex or a read failed.
         /// </summary>
-        private static readonly System.Collections.Generic.IReadOnlyCollection<int> NoItems = System.Array.Empty<int>();
+        private static readonly IReadOnlyCollection<int> NoItems = Array.Empty<int>();
         /// <summary>
         /// Also the starting value of _aidNeeds, so ClearAid sees a count of zero and does not bump
         /// the version.
         /// </summary>
-        private static readonly System.Collections.Generic.IReadOnlyDictionary<int, int> NoNeeds = new System.Collections.Generic.SortedDictionary<int, int>();
+        private static readonly IReadOnlyDictionary<int, int> NoNeeds = new SortedDictionary<int, int>();
         /// <summary>
         /// Any positive match tier counts as the item meeting the demand; zero or below does not.
         /// </summary>
@@ -39,7 +39,7 @@ namespace InfoPack.Adapters
         /// <summary>
         /// Holds the path names given to Report: craving, relief requests and food codex.
         /// </summary>
-        private readonly System.Collections.Generic.HashSet<string> _reportedFailures = new System.Collections.Generic.HashSet<string>();
+        private readonly HashSet<string> _reportedFailures = new HashSet<string>();
         private long _version;
         // craving
         private bool _isWishKnown;
@@ -50,27 +50,27 @@ namespace InfoPack.Adapters
         /// Target values at the last match, compared by value with _readTargets, the scratch copy
         /// that is refilled on each call.
         /// </summary>
-        private readonly System.Collections.Generic.List<int> _wishTargets = new System.Collections.Generic.List<int>();
+        private readonly List<int> _wishTargets = new List<int>();
         /// <summary>
         /// Compared by reference, so a new list with the same ids still forces a fresh match.
         /// </summary>
-        private System.Collections.Generic.IReadOnlyList<int> _wishItemIds;
-        private readonly System.Collections.Generic.List<int> _readTargets = new System.Collections.Generic.List<int>();
+        private IReadOnlyList<int> _wishItemIds;
+        private readonly List<int> _readTargets = new List<int>();
         /// <summary>
         /// Returned to callers as is, and cleared and refilled in place, so a held reference sees
         /// later changes.
         /// </summary>
-        private readonly System.Collections.Generic.SortedSet<int> _wishItems = new System.Collections.Generic.SortedSet<int>();
+        private readonly SortedSet<int> _wishItems = new SortedSet<int>();
         // relief requests
         private bool _isAidKnown;
         /// <summary>
         /// After a recompute these two swap: the fresh read becomes the cache and the old cache
         /// becomes the next read buffer.
         /// </summary>
-        private System.Collections.Generic.List<AidDemand> _demands = new System.Collections.Generic.List<AidDemand>();
-        private System.Collections.Generic.List<AidDemand> _readDemands = new System.Collections.Generic.List<AidDemand>();
-        private System.Collections.Generic.IReadOnlyList<int> _aidItemIds;
-        private System.Collections.Generic.IReadOnlyDictionary<int, int> _aidNeeds = NoNeeds;
+        private List<AidDemand> _demands = new List<AidDemand>();
+        private List<AidDemand> _readDemands = new List<AidDemand>();
+        private IReadOnlyList<int> _aidItemIds;
+        private IReadOnlyDictionary<int, int> _aidNeeds = NoNeeds;
         // food left unrecorded in the codex
         private readonly UntriedFoods _untried = new UntriedFoods();
         /// <summary>
@@ -99,7 +99,7 @@ namespace InfoPack.Adapters
         /// A missing or locked manager, and a craving that is absent, completed or expired, all
         /// count as no craving.
         /// </summary>
-        public System.Collections.Generic.IReadOnlyCollection<int> WishItems(BattleLogicWorld world, System.Collections.Generic.IReadOnlyList<int> itemIds)
+        public IReadOnlyCollection<int> WishItems(BattleLogicWorld world, IReadOnlyList<int> itemIds)
         {
             try
             {
@@ -148,7 +148,7 @@ namespace InfoPack.Adapters
         /// Demands are read from the game on every call; only the Wanted.AidNeeds computation is
         /// skipped when they and itemIds are unchanged.
         /// </summary>
-        public System.Collections.Generic.IReadOnlyDictionary<int, int> AidNeeds(BattleLogicWorld world, System.Collections.Generic.IReadOnlyList<int> itemIds)
+        public IReadOnlyDictionary<int, int> AidNeeds(BattleLogicWorld world, IReadOnlyList<int> itemIds)
         {
             try
             {
@@ -177,7 +177,7 @@ namespace InfoPack.Adapters
 
         // Unique item ids this save has never recorded in the food codex, an empty list when it is
         // served while the answer is not known, so the caller keeps none and shows nothing.
-        public System.Collections.Generic.IReadOnlyCollection<int> Untried(BattleLogicWorld world, System.Collections.Generic.IReadOnlyList<int> foodCodexItems)
+        public IReadOnlyCollection<int> Untried(BattleLogicWorld world, IReadOnlyList<int> foodCodexItems)
         {
             try
             {
@@ -210,7 +210,7 @@ namespace InfoPack.Adapters
         /// clock in whole game seconds; null when there is no player or no attributes, or the read
         /// failed. The attributes are looked up again only when the player's object changes.
         /// </summary>
-        public int? Stats(BattleLogicWorld world, System.Collections.Generic.Dictionary<int, float> into)
+        public int? Stats(BattleLogicWorld world, Dictionary<int, float> into)
         {
             try
             {
@@ -276,7 +276,7 @@ namespace InfoPack.Adapters
         }
 
         private void MatchWish(int type, int targetValue, Il2CppSystem.Collections.Generic.List<int> targetValues,
-            System.Collections.Generic.IReadOnlyList<int> itemIds)
+            IReadOnlyList<int> itemIds)
         {
             // With no item config nothing matches, yet WishItems still records the craving as
             // known. The empty answer therefore stays until the craving or the item list changes.
@@ -297,7 +297,7 @@ namespace InfoPack.Adapters
         /// Flattens the demands of every dispatchable request, in order; a null platform, request
         /// or demand adds nothing.
         /// </summary>
-        private static void ReadDemands(AidPlatformManager platform, System.Collections.Generic.List<AidDemand> into)
+        private static void ReadDemands(AidPlatformManager platform, List<AidDemand> into)
         {
             into.Clear();
             var requests = platform?.GetDispatchableRequests();
@@ -318,7 +318,7 @@ namespace InfoPack.Adapters
         /// <summary>
         /// Positional: [a, b] and [b, a] differ, so reordered demands trigger a recompute.
         /// </summary>
-        private static bool Same<T>(System.Collections.Generic.List<T> a, System.Collections.Generic.List<T> b) where T : IEquatable<T>
+        private static bool Same<T>(List<T> a, List<T> b) where T : IEquatable<T>
         {
             if (a.Count != b.Count) return false;
             for (var i = 0; i < a.Count; i++) if (!a[i].Equals(b[i])) return false;
@@ -329,7 +329,7 @@ namespace InfoPack.Adapters
         /// Order-free: the counts must be equal and every key of a must be found in b with the same
         /// value.
         /// </summary>
-        private static bool Same(System.Collections.Generic.IReadOnlyDictionary<int, int> a, System.Collections.Generic.IReadOnlyDictionary<int, int> b)
+        private static bool Same(IReadOnlyDictionary<int, int> a, IReadOnlyDictionary<int, int> b)
         {
             if (a.Count != b.Count) return false;
             foreach (var pair in a) if (!b.TryGetValue(pair.Key, out var value) || value != pair.Value) return false;
