@@ -4,7 +4,6 @@
  * field directly and falls back to the managed instance only when that field cannot be resolved.
  */
 using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.InteropTypes;
 using GameCore.HotUpdate;
 
 namespace InfoPack.Adapters;
@@ -22,7 +21,7 @@ internal static partial class GameSingleton
         var field = InstanceField<T>.Field;
 
         if (field == IntPtr.Zero)
-            return BaseSingleton<T>.IsInstanceCreated ? ((Il2CppObjectBase)BaseSingleton<T>.Instance).Pointer : IntPtr.Zero;
+            return BaseSingleton<T>.IsInstanceCreated ? BaseSingleton<T>.Instance.Pointer : IntPtr.Zero;
 
         IntPtr instance;
         // Copies the field's current value into instance, so the result is IntPtr.Zero when

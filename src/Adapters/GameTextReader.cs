@@ -145,7 +145,7 @@ namespace InfoPack.Adapters
             if (string.IsNullOrWhiteSpace(text))
                 return null;
             // Tags are removed before trimming, so "<color=red>Bread</color> " becomes "Bread".
-            string cleaned = RichTextTag.Replace(text!, string.Empty).Trim();
+            string cleaned = RichTextTag.Replace(text, string.Empty).Trim();
             // A string made only of tags, such as "<b></b>", ends up empty and gives null, so the
             // caller's ?? fallback is tried.
             return cleaned.Length > 0 ? cleaned : null;

@@ -6,7 +6,6 @@
  * good.
  */
 using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.InteropTypes;
 using GameCore.HotUpdate;
 using GameCore.HotUpdate.Battle.Logic;
 using InfoPack.Core;
@@ -28,7 +27,7 @@ namespace InfoPack.Adapters
                 return;
             _hasLearned = true;
 
-            _owners = RawDictionary.Learn(IL2CPP.il2cpp_object_get_class(((Il2CppObjectBase)cache).Pointer));
+            _owners = RawDictionary.Learn(IL2CPP.il2cpp_object_get_class(cache.Pointer));
             _held = RawDictionary.Learn(Il2CppClassPointerStore<Il2CppSystem.Collections.Generic.Dictionary<long, Data_Item>>.NativeClassPtr);
             _furniture = RawList.Learn(Il2CppClassPointerStore<Il2CppSystem.Collections.Generic.List<Furniture>>.NativeClassPtr);
             _itemClass = Il2CppClassPointerStore<Data_Item>.NativeClassPtr;
@@ -66,7 +65,7 @@ namespace InfoPack.Adapters
         /// <summary>Records the held dictionary of each storage at home, for StacksIn.</summary>
         private bool TryFindHeldDirect()
         {
-            if (!_owners.TryEntries(((Il2CppObjectBase)_cache!).Pointer, _ownerEntries))
+            if (!_owners.TryEntries(_cache!.Pointer, _ownerEntries))
                 return GiveUp("the item cache");
             foreach ((long owner, IntPtr held) in _ownerEntries)
             {

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.InteropTypes;
 using GameCore.HotUpdate;
 using GameCore.HotUpdate.Battle.Logic;
 using GameCore.HotUpdate.ReduxUI;
@@ -116,7 +115,7 @@ namespace InfoPack.Adapters
                 int basketId = NeighborRules.GetBasketFurnitureId();
                 // The proxy walk runs when direct reads are off, or when the direct attempt
                 // returns false.
-                if (!_isDirect || !TryAddFurnitureDirect(((Il2CppObjectBase)furniture).Pointer, basketId))
+                if (!_isDirect || !TryAddFurnitureDirect(furniture.Pointer, basketId))
                     AddFurniture(furniture, basketId);
             }
             if (_isDirect)
@@ -177,7 +176,7 @@ namespace InfoPack.Adapters
             Learn(cache);
             if (_isDirect)
             {
-                if (TryConfigOfInstanceDirect(((Il2CppObjectBase)cache).Pointer, itemId, out int id))
+                if (TryConfigOfInstanceDirect(cache.Pointer, itemId, out int id))
                     return id;
             }
 
