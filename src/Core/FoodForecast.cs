@@ -36,7 +36,7 @@ namespace InfoPack.Core
         }
 
         public static float? Days(float satiety, float? drainPerHour) =>
-            drainPerHour is > 0.05f ? satiety / (drainPerHour.Value * HoursPerDay) : null;
+            drainPerHour is > StatDrain.MinimumDrop ? satiety / (drainPerHour.Value * HoursPerDay) : null;
 
         public static string StatsJson(string rates, float? days) =>
             "{\"rates\":" + rates

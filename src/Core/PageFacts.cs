@@ -79,23 +79,23 @@ namespace InfoPack.Core
         /// <summary>Each item's description, in the player's own language.</summary>
         public static SortedDictionary<int, string> Descriptions(IEnumerable<ItemRow> items, IGameText text)
         {
-            var names = new SortedDictionary<int, string>();
+            var descriptions = new SortedDictionary<int, string>();
             foreach (var item in items)
             {
                 // Ids of zero or below are never looked up and never appear in the output.
                 var desc = item.Id > 0 ? text.Description(item.Id) : null;
-                if (!string.IsNullOrWhiteSpace(desc)) names[item.Id] = desc.Trim();
+                if (!string.IsNullOrWhiteSpace(desc)) descriptions[item.Id] = desc.Trim();
             }
-            return names;
+            return descriptions;
         }
 
         /// <summary>Recipe id to the dish it makes.</summary>
         public static SortedDictionary<int, int> Dishes(IEnumerable<CookingRecipe> recipes)
         {
-            var dish = new SortedDictionary<int, int>();
+            var dishes = new SortedDictionary<int, int>();
             foreach (var recipe in recipes)
-                if (recipe.Id > 0 && recipe.Dish > 0) dish[recipe.Id] = recipe.Dish;
-            return dish;
+                if (recipe.Id > 0 && recipe.Dish > 0) dishes[recipe.Id] = recipe.Dish;
+            return dishes;
         }
 
         private static string Member(string key, string value) => JsText.Literal(key) + ":" + value;

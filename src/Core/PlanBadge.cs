@@ -53,12 +53,11 @@ namespace InfoPack.Core
                 {
                     continue;
                 }
-                float of;
                 // A buff id of zero or below, or one missing from buffDurations, passes null,
                 // which Classify turns into Permanent, so the talent gets no entry.
                 string badge = Badge(Classify(
-                    talent.BuffId > 0 && buffDurations.TryGetValue(talent.BuffId, out of)
-                        ? of
+                    talent.BuffId > 0 && buffDurations.TryGetValue(talent.BuffId, out float during)
+                        ? during
                         : null));
                 if (badge != null)
                 {
@@ -75,9 +74,8 @@ namespace InfoPack.Core
         {
             // Null becomes -1, which fails both tests below and ends as Permanent.
             float usable = buffDuring ?? -1;
-            // The body returns, so the loop runs at most once; positive infinity passes the first
-            // test but not the finite one and falls to Permanent.
-            while (usable > OneOffDuring && float.IsFinite(usable))
+            // Positive infinity passes the first test but not the finite one and falls to Permanent.
+            if (usable > OneOffDuring && float.IsFinite(usable))
             {
                 return new PlanDuration.Timed(usable);
             }

@@ -40,10 +40,10 @@ public sealed class TextSnapshot : IGameText
                 yield return true;
             }
 
-            foreach (Placement room in tables.Placements)
+            foreach (Placement placement in tables.Placements)
             {
-                if (room.PlaceId <= 0 || _placeNames.ContainsKey(room.PlaceId)) continue;
-                _placeNames[room.PlaceId] = source.PlaceName(room.PlaceId);
+                if (placement.PlaceId <= 0 || _placeNames.ContainsKey(placement.PlaceId)) continue;
+                _placeNames[placement.PlaceId] = source.PlaceName(placement.PlaceId);
                 yield return true;
             }
 

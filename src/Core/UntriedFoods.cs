@@ -47,13 +47,13 @@ public sealed class UntriedFoods
         {
             // Adding through a SortedSet sorts the ids and drops repeats. The unlock count is
             // cleared so that the removal pass in Check always runs afterwards.
-            SortedSet<int> names = new SortedSet<int>();
-            for (int i = 0; i < foods.Count; i++) names.Add(foods[i]);
+            SortedSet<int> ids = new SortedSet<int>();
+            for (int i = 0; i < foods.Count; i++) ids.Add(foods[i]);
 
             _foods = foods;
             _unlockedCount = null;
             _untried.Clear();
-            _untried.AddRange(names);
+            _untried.AddRange(ids);
             Version++;
         }
     }

@@ -25,16 +25,16 @@ public readonly record struct AidDemand(int Kind, int ItemId, int Need, int Paid
             IEnumerable<int> itemIds,
             Func<int, int, bool> matches)
         {
-            List<AidDemand> item = demands
+            List<AidDemand> itemDemands = demands
                 .Where(demand => demand.Kind == AidDemand.ItemKind && demand.ItemId > 0 && demand.Left > 0)
                 .ToList();
             SortedDictionary<int, int> needed = new SortedDictionary<int, int>();
-            if (item.Count == 0) return needed;
+            if (itemDemands.Count == 0) return needed;
             foreach (int itemId in itemIds.Distinct())
             {
                 // One demand can count toward several item ids if matches accepts it for each of
                 // them. Two matching demands with 3 and 4 left give 7.
-                int left = item.Where(demand => matches(demand.ItemId, itemId)).Sum(demand => demand.Left);
+                int left = itemDemands.Where(demand => matches(demand.ItemId, itemId)).Sum(demand => demand.Left);
                 if (left > 0) needed[itemId] = left;
             }
             return needed;
